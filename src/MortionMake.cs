@@ -592,7 +592,7 @@ namespace RSCMortionEditor
             {
                 // The pattern accepts only an optional minus sign followed by ASCII digits, so
                 // Convert.ToInt32 here only fails on values too large for an int.
-                if (System.Text.RegularExpressions.Regex.IsMatch(myTxt.Text, @"^-?\d+$"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(myTxt.Text, @"^-?[0-9]+$"))
                 {
                     val = Convert.ToInt32(myTxt.Text);
                     // An offset between -254 and 254 is accepted. The resulting absolute position
