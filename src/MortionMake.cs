@@ -710,11 +710,20 @@ namespace RSCMortionEditor
             {
                 // Inserting at the selected index puts the duplicate before the original.
                 pauseListBox.Items.Insert(pauseListBox.SelectedIndex, pauseListBox.SelectedItem);
-                // Shifts the slots up by one from the end down to the selected index, so slot
-                // index and slot index + 1 end up holding the same Pause reference.
+                // Shifts the slots up by one from the end down to the selected index. Slot index
+                // then gets a Pause of its own with the same name, speed and positions.
                 for (int i = cnt; i > index; i--)
                 {
                     myPause[i] = myPause[i - 1];
+                }
+                myPause[index] = new Pause(layoutAmount);
+                myPause[index].NAME = myPause[index + 1].NAME;
+                myPause[index].SPEED = myPause[index + 1].SPEED;
+                for (int j = 0; j < layoutAmount; j++)
+                {
+                    myPause[index].POS[j].BID = myPause[index + 1].POS[j].BID;
+                    myPause[index].POS[j].SID = myPause[index + 1].POS[j].SID;
+                    myPause[index].POS[j].Pos = myPause[index + 1].POS[j].Pos;
                 }
             }
 
@@ -870,9 +879,9 @@ namespace RSCMortionEditor
                     // every field after it.
                     string name = a.Substring(0, index);
                     // The saved name already carries the leading ':', so it is added to the list
-                    // as it stands.
+                    // as it stands. NAME holds it without the ':', as 追加 stores it.
                     pauseListBox.Items.Add(name);
-                    myPause[i].NAME = name;
+                    myPause[i].NAME = name.Substring(1);
                     a = a.Substring(index + 1);
                     index = a.IndexOf(',');
                     myPause[i].SPEED = Convert.ToInt32(a.Substring(0, index));

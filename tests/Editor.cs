@@ -110,7 +110,7 @@ public class Editor : IDisposable
         var timer = new System.Windows.Forms.Timer { Interval = 100 };
         timer.Tick += (s, e) =>
         {
-            Form modal = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+            Form modal = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
             if (modal != null) { timer.Stop(); answer(modal); }
         };
         timer.Start();
@@ -134,7 +134,7 @@ public class Editor : IDisposable
     public void FileMenu(string menu, string path) => Modal(() => Menu(menu), dialog =>
     {
         var all = dialog.Controls.Cast<Control>();
-        all.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.Text == "").Text = path;
+        all.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
         all.OfType<Button>().Single(b => b.Text == "Save" || b.Text == "Open").PerformClick();
     });
 }
