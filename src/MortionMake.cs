@@ -481,6 +481,17 @@ namespace RSCMortionEditor
             return (mySerialPort.IsOpen);
         }
 
+        // 速度入力確認：0以上の半角数字でなければ警告する
+        private bool speedChk()
+        {
+            if (!int.TryParse(playTextBox.Text, System.Globalization.NumberStyles.None, null, out _))
+            {
+                MessageBox.Show("半角数字を入力してください。", "入力エラー");
+                return false;
+            }
+            return true;
+        }
+
         //サーボ駆動パケット送信処理
         private void servoMove(int bid, int sid, int pos, int speed)
         {
@@ -516,9 +527,9 @@ namespace RSCMortionEditor
                 {
                     if (myRobotInfo.LayoutData[i].DispOn)
                     {
-                        // Stored offset plus the current HomePos gives the absolute position. For
-                        // example, HomePos 120 with offset -20 sends 100.
-                        cPos[myPause[pauseId].POS[i].BID, myPause[pauseId].POS[i].SID] = myPause[pauseId].POS[i].Pos + myRobotInfo.LayoutData[i].HomePos;
+                        // Stored offset plus the current HomePos gives the absolute position, clamped
+                        // to 0–254. For example, HomePos 120 with offset -20 sends 100.
+                        cPos[myPause[pauseId].POS[i].BID, myPause[pauseId].POS[i].SID] = dispValueCheck(myPause[pauseId].POS[i].Pos + myRobotInfo.LayoutData[i].HomePos);
                     }
             }
                 sndServoData();            
@@ -590,9 +601,9 @@ namespace RSCMortionEditor
             int val;
             if (e.KeyCode == Keys.Enter)
             {
-                // The pattern accepts only an optional minus sign followed by ASCII digits, so
-                // Convert.ToInt32 here only fails on values too large for an int.
-                if (System.Text.RegularExpressions.Regex.IsMatch(myTxt.Text, @"^-?[0-9]+$"))
+                // The pattern accepts only an optional minus sign followed by at most nine ASCII
+                // digits, so Convert.ToInt32 here cannot fail.
+                if (System.Text.RegularExpressions.Regex.IsMatch(myTxt.Text, @"^-?[0-9]{1,9}$"))
                 {
                     val = Convert.ToInt32(myTxt.Text);
                     // An offset between -254 and 254 is accepted. The resulting absolute position
@@ -675,13 +686,13 @@ namespace RSCMortionEditor
 
         private void addButton_Click(object sender, System.EventArgs e)
         {
+            // ポーズ領域(100個)がいっぱいのとき、速度が数字でないときは追加しない
+            if (pauseListBox.Items.Count >= myPause.Length || !speedChk()) return;
             // リスト項目追加
             pauseListBox.Items.Add(":" + addTextBox.Text);
             // The new item's position is Count - 1, so its pose goes into that slot of myPause.
             int i =  pauseListBox.Items.Count;
             myPause[i-1].NAME = addTextBox.Text;
-            // Throws FormatException when the speed box is not a number, after the list item has
-            // already been added.
             myPause[i-1].SPEED = Convert.ToInt32(playTextBox.Text);
             // 追加されるデータの内容はそのときのポジション
             // サーボのポジションを保存
@@ -706,7 +717,7 @@ namespace RSCMortionEditor
         {
             int index = pauseListBox.SelectedIndex;
             int cnt = pauseListBox.Items.Count;
-            if (cnt > 0)
+            if (cnt > 0 && index >= 0 && cnt < myPause.Length)
             {
                 // Inserting at the selected index puts the duplicate before the original.
                 pauseListBox.Items.Insert(pauseListBox.SelectedIndex, pauseListBox.SelectedItem);
@@ -731,12 +742,13 @@ namespace RSCMortionEditor
 
         private void updateButton_Click(object sender, System.EventArgs e)
         {
+            // 選択項目がないとき、速度が数字でないときは更新しない
+            if (pauseListBox.SelectedIndex < 0 || !speedChk()) return;
             // The handler is detached so that reassigning the list item does not replay the pose.
             // Removing a new delegate works because delegates with the same target and method
             // compare equal.
             pauseListBox.SelectedIndexChanged -= new EventHandler(pauseListBox_SelectedIndexChanged);
             int index = pauseListBox.SelectedIndex;
-            // Requires a selected item. With SelectedIndex at -1 this indexing throws.
             myPause[index].NAME = addTextBox.Text;
             myPause[index].SPEED = Convert.ToInt32(playTextBox.Text);
             // 追加されるデータの内容はそのときのポジション
@@ -831,10 +843,10 @@ namespace RSCMortionEditor
             {
                 if (myRobotInfo.LayoutData[i].DispOn)
                 {
-                    // Sliders are set from HomePos plus the stored offset. Setting Value does not
-                    // raise Scroll, so no per-servo packets are sent; the whole pose goes out in
-                    // servoMoveAll.
-                    myTrackBar[i].Value = myRobotInfo.LayoutData[i].HomePos + myPause[pauseListBox.SelectedIndex].POS[i].Pos;
+                    // Sliders are set from HomePos plus the stored offset, clamped to 0–254. Setting
+                    // Value does not raise Scroll, so no per-servo packets are sent; the whole pose
+                    // goes out in servoMoveAll.
+                    myTrackBar[i].Value = dispValueCheck(myRobotInfo.LayoutData[i].HomePos + myPause[pauseListBox.SelectedIndex].POS[i].Pos);
                     myTextBox[i].Text = (myTrackBar[i].Value - myRobotInfo.LayoutData[i].HomePos).ToString();
                 }
             }
@@ -1011,7 +1023,7 @@ namespace RSCMortionEditor
 
             // Home moves always use speed 50, whatever the speed box holds.
             cSpeed = 50;
-            sndServoData();
+            if (comChk()) sndServoData();
         }
 
         private void playButton_Click(object sender, System.EventArgs e)
@@ -1030,10 +1042,10 @@ namespace RSCMortionEditor
                     {
                         if (myRobotInfo.LayoutData[i].DispOn)
                         {
-                            // Shows the stored offset directly, which matches the value minus
-                            // HomePos set on the next line.
+                            // Shows the stored offset directly. The slider gets HomePos plus that
+                            // offset, clamped to 0–254.
                             myTextBox[i].Text = myPause[j].POS[i].Pos.ToString();
-                            myTrackBar[i].Value = myRobotInfo.LayoutData[i].HomePos + myPause[j].POS[i].Pos;
+                            myTrackBar[i].Value = dispValueCheck(myRobotInfo.LayoutData[i].HomePos + myPause[j].POS[i].Pos);
                         }
                     }
                     // Sends before highlighting the item. The UI is not repainted during this loop

@@ -33,6 +33,18 @@ public class PoseTests
             Assert.Equal(new object[] { ":wave" }, editor.List.Items.Cast<object>());
             Assert.Equal(0, editor.List.SelectedIndex);
             Assert.Equal(Editor.Boards(2, 137, 100, 200), editor.Sent());
+
+            // 速度が数字でなければ追加しない
+            editor.SpeedBox.Text = "x";
+            Assert.Equal("半角数字を入力してください。", Editor.Message(() => editor.Click("追加")));
+            Assert.Single(editor.List.Items);
+
+            // ポーズは100個まで（コピーも増やさない）
+            editor.SpeedBox.Text = "0";
+            for (int i = 0; i < 100; i++) editor.Click("追加");
+            editor.Click("コピー");
+            editor.Sent();
+            Assert.Equal(100, editor.List.Items.Count);
         }
     }
 
@@ -75,6 +87,11 @@ public class PoseTests
             Assert.Equal(Editor.Boards(1, 137, 100, 200), Select(editor, 1));
             Assert.Equal("wave", editor.NameBox.Text);
             Assert.Equal(Editor.Boards(1, 137, 105, 200), Select(editor, 0));
+
+            // 削除で選択がなくなったときは何もしない
+            editor.Click("削除");
+            editor.Click("コピー");
+            Assert.Single(editor.List.Items);
         }
     }
 
@@ -95,6 +112,17 @@ public class PoseTests
             Select(editor, 1);
             Assert.Equal(Editor.Boards(2, 132, 100, 200), Select(editor, 0));
             Assert.Equal("c", editor.NameBox.Text);
+
+            // 速度が数字でなければ更新しない
+            editor.SpeedBox.Text = "x";
+            Assert.Equal("半角数字を入力してください。", Editor.Message(() => editor.Click("更新")));
+            Assert.Equal(Editor.Boards(1, 127, 100, 200), Select(editor, 1));
+            Assert.Equal(Editor.Boards(2, 132, 100, 200), Select(editor, 0));
+
+            // 選択がなければ何もせず、選択すればまた動く
+            editor.Click("削除");
+            editor.Click("更新");
+            Assert.Equal(Editor.Boards(1, 127, 100, 200), Select(editor, 0));
         }
     }
 
@@ -178,6 +206,26 @@ public class PoseTests
 
             editor.Click("PLAY");
             Assert.Equal("rest", editor.NameBox.Text);
+        }
+    }
+
+    [Fact]
+    public void PosesAfterHomeChangeAreClampedToSliderRange()
+    {
+        using (var editor = new Editor())
+        {
+            Add(editor, "b", 1);
+            Editor.Enter(editor.Boxes[0], "100");
+            Add(editor, "a", 1);
+            Editor.Scroll(editor.Sliders[0], 200);
+            editor.Sent();
+            Editor.Message(() => editor.Menu("現在値をホームポジションに設定"));
+
+            Assert.Equal(Editor.Boards(1, 200, 100, 200), Select(editor, 0));
+            Assert.Equal(Editor.Boards(1, 254, 100, 200), Select(editor, 1));
+            Assert.Equal("54", editor.Boxes[0].Text);
+            editor.Click("PLAY");
+            Assert.Equal(Editor.Boards(1, 200, 100, 200).Concat(Editor.Boards(1, 254, 100, 200)), editor.Sent());
         }
     }
 

@@ -26,8 +26,8 @@ public class ServoTests
             Assert.Equal(254, editor.Sliders[0].Value);
             Assert.Equal(Editor.Move(0, 0, 254), editor.Sent());
 
-            // 全角数字、範囲外の値
-            foreach (string text in new[] { "１２", "255" })
+            // 全角数字、範囲外の値、int に収まらない桁数
+            foreach (string text in new[] { "１２", "255", "99999999999" })
             {
                 Assert.Equal("半角数字を入力してください。", Editor.Message(() => Editor.Enter(editor.Boxes[1], text)));
                 Assert.Equal(100, editor.Sliders[1].Value);
@@ -87,6 +87,7 @@ public class ServoTests
         using (var editor = new Editor(portOpen: false))
         {
             Assert.Equal("COMポートが開いていません", Editor.Message(() => editor.Click("+1")));
+            Assert.Equal("COMポートが開いていません", Editor.Message(() => editor.Menu("ホームポジションに移動")));
         }
     }
 }
