@@ -257,7 +257,6 @@ namespace RSCMortionEditor
             }
 
             // 追加用テキストボックス設置
-            int yy = layoutAmount / myRobotInfo.LayoutAmountY;
             addTextBox = new System.Windows.Forms.TextBox();
             // 追加用テキストボックスサイズ設定
             addTextBox.Size = new System.Drawing.Size(75, 20);
@@ -458,7 +457,7 @@ namespace RSCMortionEditor
             // Each Pause is pre-allocated with one POS entry per layout index, so the file loader
             // and the editors can write into it directly.
             myPause = new Pause[100];
-            for (i = 0; i < 100; i++)
+            for (i = 0; i < myPause.Length; i++)
             {
                 myPause[i] = new Pause(layoutAmount);
             }
@@ -565,7 +564,7 @@ namespace RSCMortionEditor
                     }
 
                     // 送信データ設定：速度コマンド1バイト
-                    sndData[k+16] = (byte)(cSpeed);
+                    sndData[k+16] = (byte)cSpeed;
 
                     // 17 bytes per BID: a 4-byte header, 12 position bytes and 1 speed byte.
                     k = k + 17;
@@ -580,8 +579,7 @@ namespace RSCMortionEditor
         // 以下、TrackBarとUpDownオブジェクトイベント処理定義
         private void myTrackBar_Scroll(object sender, EventArgs e)
         {
-            sTrackBar myTb = new sTrackBar();
-            myTb = (sTrackBar)sender;
+            sTrackBar myTb = (sTrackBar)sender;
             int id = myTb.Id;
             // The text box is updated before the move, so it shows the offset even when the port
             // is closed and no move is sent.
@@ -595,15 +593,14 @@ namespace RSCMortionEditor
 
         private void myTextBox_KeyDown(object sender, KeyEventArgs e)
         {
-            sTextBox myTxt = new sTextBox();
-            myTxt = (sTextBox)sender;
+            sTextBox myTxt = (sTextBox)sender;
             int id = myTxt.Id;
             int val;
             if (e.KeyCode == Keys.Enter)
             {
                 // The pattern accepts only an optional minus sign followed by at most nine ASCII
                 // digits, so Convert.ToInt32 here cannot fail.
-                if (System.Text.RegularExpressions.Regex.IsMatch(myTxt.Text, @"^-?[0-9]{1,9}$"))
+                if (Regex.IsMatch(myTxt.Text, @"^-?[0-9]{1,9}$"))
                 {
                     val = Convert.ToInt32(myTxt.Text);
                     // An offset between -254 and 254 is accepted. The resulting absolute position
@@ -613,7 +610,7 @@ namespace RSCMortionEditor
                     {
                         // Setting Value in code does not raise Scroll, so the move is sent
                         // explicitly on the next line.
-                        myTrackBar[id].Value = dispValueCheck(myRobotInfo.LayoutData[id].HomePos + Convert.ToInt32(myTxt.Text));
+                        myTrackBar[id].Value = dispValueCheck(myRobotInfo.LayoutData[id].HomePos + val);
                         servoMove(myRobotInfo.LayoutData[id].BID, myRobotInfo.LayoutData[id].SID, myTrackBar[id].Value, 1);
                     }
                     else
@@ -774,10 +771,7 @@ namespace RSCMortionEditor
             {
                 pauseListBox.SelectedIndexChanged -= new EventHandler(pauseListBox_SelectedIndexChanged);
                 int i = pauseListBox.SelectedIndex;
-                Pause tmpPause = new Pause(layoutAmount);
-                // The Pause allocated on the previous line is immediately replaced. Only the
-                // reference swap matters here.
-                tmpPause = myPause[i];
+                Pause tmpPause = myPause[i];
                 // The list items and the myPause slots are swapped together so that item n still
                 // matches pose n.
                 object tmpItem = pauseListBox.Items[i];
@@ -797,8 +791,7 @@ namespace RSCMortionEditor
             {
                 pauseListBox.SelectedIndexChanged -= new EventHandler(pauseListBox_SelectedIndexChanged);
                 int i = pauseListBox.SelectedIndex;
-                Pause tmpPause = new Pause(layoutAmount);
-                tmpPause = myPause[i];
+                Pause tmpPause = myPause[i];
                 object tmpItem = pauseListBox.Items[i];
                 pauseListBox.Items[i] = pauseListBox.Items[i + 1];
                 myPause[i] = myPause[i + 1];
