@@ -29,12 +29,12 @@ namespace RSCMortionEditor
         /// <summary>
         /// Indexed by BID 0–3. Only flagged BIDs get a multi-servo packet in sndServoData.
         /// </summary>
-        private bool[] bidExsist;           // サーボのBID存在確認用フラグ変数
+        private bool[] bidExist;            // サーボのBID存在確認用フラグ変数
         /// <summary>
         /// Fixed pool of 100 poses. Slot n always belongs to list entry n, so the list must never
         /// grow past 100 entries.
         /// </summary>
-        private Pause[] myPause;            // ポーウデータ用領域
+        private Pause[] myPause;            // ポーズデータ用領域
 
         private int cSpeed;                 // サーボ現在速度
         /// <summary>
@@ -414,7 +414,7 @@ namespace RSCMortionEditor
             playButton.Size = new System.Drawing.Size(75, 30);
             // 実行位置設定
             playButton.Location = new System.Drawing.Point(myRobotInfo.LayoutAmountX * 150 + 15, 475);
-            // 実行ーボタンテキスト設定
+            // 実行ボタンテキスト設定
             playButton.Text = "PLAY";
             // 実行ボタン追加
             playButton.Click += new System.EventHandler(this.playButton_Click);
@@ -443,15 +443,15 @@ namespace RSCMortionEditor
             focusedId = 1;
 
             // サーボ存在確認用変数初期化
-            bidExsist = new bool[4];
-            bidExsist[0] = false;
-            bidExsist[1] = false;
-            bidExsist[2] = false;
-            bidExsist[3] = false;
+            bidExist = new bool[4];
+            bidExist[0] = false;
+            bidExist[1] = false;
+            bidExist[2] = false;
+            bidExist[3] = false;
             for (i = 0; i < myRobotInfo.LayoutAmount; i++)
             {
                 // BIDs of 4 or more are not flagged and are never included in sndServoData.
-                if (myRobotInfo.LayoutData[i].BID < 4) bidExsist[myRobotInfo.LayoutData[i].BID] = true;                
+                if (myRobotInfo.LayoutData[i].BID < 4) bidExist[myRobotInfo.LayoutData[i].BID] = true;                
             }
 
             // Each Pause is pre-allocated with one POS entry per layout index, so the file loader
@@ -548,7 +548,7 @@ namespace RSCMortionEditor
             {
                 // Absent BIDs are skipped entirely, so the packets for present BIDs are packed
                 // back to back.
-                if (bidExsist[i])
+                if (bidExist[i])
                 {
                     // 送信データ設定：ヘッダ3バイト
                     sndData[k] = 0xff;
@@ -848,9 +848,9 @@ namespace RSCMortionEditor
             servoMoveAll(pauseListBox.SelectedIndex);
 
             // ファイル登録用テキストボックスにポーズリスト選択項目を表示(1文字目(:)を削除）
-            string a = (string)pauseListBox.SelectedItem;
+            string item = (string)pauseListBox.SelectedItem;
             // Strips the leading ':' that every list item carries.
-            addTextBox.Text = a.Substring(1);
+            addTextBox.Text = item.Substring(1);
 
             // Blocks the UI thread so the robot can finish the move. For example, speed 100 waits
             // 2000 ms.
@@ -869,42 +869,42 @@ namespace RSCMortionEditor
                 System.IO.StreamReader sr = new System.IO.StreamReader(openFileDialog1.FileName);
 
                 // データ個数を読み込み
-                int strings = Convert.ToInt32(sr.ReadLine());
+                int cnt = Convert.ToInt32(sr.ReadLine());
 
                 // ListBoxリセット
                 pauseListBox.Items.Clear();
 
-                string a;
+                string line;
                 // ポーズカウント読み込み
-                for (int i = 0; i < strings; i++)
+                for (int i = 0; i < cnt; i++)
                 {
-                    a = sr.ReadLine();                        
-                    int index = a.IndexOf(',');
+                    line = sr.ReadLine();                        
+                    int index = line.IndexOf(',');
                     // The name runs up to the first comma, so a name containing a comma shifts
                     // every field after it.
-                    string name = a.Substring(0, index);
+                    string name = line.Substring(0, index);
                     // The saved name already carries the leading ':', so it is added to the list
                     // as it stands. NAME holds it without the ':', as 追加 stores it.
                     pauseListBox.Items.Add(name);
                     myPause[i].NAME = name.Substring(1);
-                    a = a.Substring(index + 1);
-                    index = a.IndexOf(',');
-                    myPause[i].SPEED = Convert.ToInt32(a.Substring(0, index));
-                    a = a.Substring(index + 1);
+                    line = line.Substring(index + 1);
+                    index = line.IndexOf(',');
+                    myPause[i].SPEED = Convert.ToInt32(line.Substring(0, index));
+                    line = line.Substring(index + 1);
 
                     // Every field, including the last offset, is read up to a following comma. The
                     // parser therefore relies on the trailing comma written by the save code.
                     for (int j = 0; j < layoutAmount; j++)
                     {
-                        index = a.IndexOf(',');
-                        myPause[i].POS[j].BID = Convert.ToInt32(a.Substring(0, index));
-                        a = a.Substring(index + 1);
-                        index = a.IndexOf(',');
-                        myPause[i].POS[j].SID = Convert.ToInt32(a.Substring(0, index));
-                        a = a.Substring(index + 1);               
-                        index = a.IndexOf(',');
-                        myPause[i].POS[j].Pos = Convert.ToInt32(a.Substring(0, index));
-                        a = a.Substring(index + 1);
+                        index = line.IndexOf(',');
+                        myPause[i].POS[j].BID = Convert.ToInt32(line.Substring(0, index));
+                        line = line.Substring(index + 1);
+                        index = line.IndexOf(',');
+                        myPause[i].POS[j].SID = Convert.ToInt32(line.Substring(0, index));
+                        line = line.Substring(index + 1);               
+                        index = line.IndexOf(',');
+                        myPause[i].POS[j].Pos = Convert.ToInt32(line.Substring(0, index));
+                        line = line.Substring(index + 1);
                     }
                 }
                 this.Text = title + "  " + System.IO.Path.GetFileName(openFileDialog1.FileName);

@@ -36,13 +36,13 @@ namespace RSCMortionEditor
                         LayoutData = new LayoutData[LayoutAmount];
                         for (int j = 0; j < LayoutAmount; j++)
                         {
-                            string[] f = lines[++i].Split(',');
-                            LayoutData[Convert.ToInt32(f[0])] = new LayoutData
+                            string[] fields = lines[++i].Split(',');
+                            LayoutData[Convert.ToInt32(fields[0])] = new LayoutData
                             {
-                                DispOn = Convert.ToBoolean(f[1]),
-                                BID = Convert.ToInt32(f[2]),
-                                SID = Convert.ToInt32(f[3]),
-                                HomePos = Convert.ToInt32(f[4])
+                                DispOn = Convert.ToBoolean(fields[1]),
+                                BID = Convert.ToInt32(fields[2]),
+                                SID = Convert.ToInt32(fields[3]),
+                                HomePos = Convert.ToInt32(fields[4])
                             };
                         }
                         break;
